@@ -1,0 +1,138 @@
+using System;
+using System.Drawing;
+using System.Windows.Forms;
+using DalriBex.Objects;
+using DalriBex.View;
+using DalriBex.Objects.constants;
+
+namespace DalriBex.Logic {
+    class ControlerGUI {
+
+        private static NotifyIcon notico;
+        private frm_Config frm_Config;
+
+        public ControlerGUI() {
+            addTryIcon();
+            frm_Config = new frm_Config();
+        }
+
+        private void addTryIcon() {
+
+            ContextMenu notiMenu = new ContextMenu();
+            int counter = 0;
+
+            MenuItem menuItem3 = new MenuItem();
+            menuItem3.Index = counter++;
+            menuItem3.Text = "&Refresh";
+            menuItem3.Click += new EventHandler(Action2Click);
+            notiMenu.MenuItems.Add(menuItem3);
+
+            MenuItem menuItem2 = new MenuItem();
+            menuItem2.Index = counter++;
+            menuItem2.Text = "&Config";
+            menuItem2.Click += new EventHandler(Action1Click);
+            notiMenu.MenuItems.Add(menuItem2);
+
+            MenuItem menuItem = new MenuItem();
+            menuItem.Index = counter++;
+            menuItem.Text = "&Beenden";
+            menuItem.Click += new EventHandler(ExitClick);
+            notiMenu.MenuItems.Add(menuItem);
+
+            notico = new NotifyIcon();
+            notico.Icon = new Icon("dalribex.ico");
+            notico.Text = "DalriBex";
+            notico.Visible = true;
+            notico.ContextMenu = notiMenu;
+            notico.DoubleClick += new EventHandler(NotifyIconDoubleClick);
+        }
+
+        public void showConfig() {
+            frm_Config.Show();
+            Config szConfig = ControlerMain.getInstance().getConfig();
+            if (szConfig != null) {
+                frm_Config.tb_Folder.Text = szConfig.Folder;
+                frm_Config.tb_Name.Text = szConfig.UserName;
+                
+            }
+            frm_Config.tb_Name.Focus();
+        }
+
+        public void hideConfig() {
+            frm_Config.Hide();
+        }
+
+        public void setTryIcon(TrayIconState TrayIconState) {
+            Icon icon = null;
+            switch(TrayIconState){
+                case TrayIconState.Working:
+                    icon = new Icon("work.ico");
+                    break;
+                case TrayIconState.Idle:
+                    icon = new Icon("dalribex.ico");
+                    break;
+                case TrayIconState.Error:
+                    icon = new Icon("fail.ico");
+                    break;
+            }
+            notico.Icon = icon;
+        }
+
+        public void removeTrayIcon() {
+            notico.Dispose();
+        }
+
+
+        public void checkConfig() {
+            String szuserName = frm_Config.tb_Name.Text;
+            String szPass = frm_Config.tb_Pass.Text;
+            String szPath = frm_Config.tb_Folder.Text;
+
+            if (szuserName.Length < 5) {
+                frm_Config.l_Error.Text = "Bitte geben Sie einen Gültigen Benutzername an.";
+                return;
+            }
+            if (szPass.Length < 3) {
+                frm_Config.l_Error.Text = "Bitte geben Sie einen Gültiges Passwort an.";
+                return;
+            }
+            if (!System.IO.Directory.Exists(szPath)) {
+                frm_Config.l_Error.Text = "Bitte geben Sie einen Gültigen Ordner an.";
+                return;
+            }
+
+            bool szResult = ControlerMain.getInstance().getControlerData().checkUser(szuserName,Crypt.GetMD5Hash(szPass));
+            if (!szResult) {
+                frm_Config.l_Error.Text = "Die Account daten Stimmen nicht";
+                return;
+            }
+            
+            Config szConfig = new Config(szuserName,Crypt.GetMD5Hash(szPass), szPath);
+            ControlerMain.getInstance().wirteConfig(szConfig);
+            ControlerMain.getInstance().start();
+            frm_Config.Hide();
+        }
+
+
+        //-------------------------------------------------
+        // EventHändler
+
+        private static void ExitClick(Object sender, EventArgs e) {
+            ControlerMain.getInstance().Stop();
+        }
+
+        private static void Action2Click(Object sender, EventArgs e) {
+            ControlerMain.getInstance().getControlerData().syncFiles();
+        }
+
+        private static void Action1Click(Object sender, EventArgs e) {
+            ControlerMain.getInstance().getGui().showConfig();
+        }
+
+        private static void NotifyIconDoubleClick(Object sender, EventArgs e) {
+        }
+
+
+
+    }
+}

@@ -1,0 +1,8 @@
+namespace DalriBex.Objects.constants {
+    enum TrayIconState {
+
+        Idle,
+        Working,
+        Error
+    }
+}
