@@ -72,8 +72,7 @@ namespace DalriBex.Logic
 
             this.Watcher.NotifyFilter = NotifyFilters.FileName
                                         | NotifyFilters.DirectoryName
-                                        | NotifyFilters.LastWrite
-                                        | NotifyFilters.LastAccess;
+                                        | NotifyFilters.LastWrite;
 
             // Eventhadeln!
             Watcher.EnableRaisingEvents = true;

@@ -59,7 +59,7 @@ namespace DalriBex.Objects
 
         public String getFileName()
         {
-            return this.Path.Substring(Path.LastIndexOf("\\")+1).Replace("\\", "/");
+            return this.Path.Substring(Path.LastIndexOf(System.IO.Path.DirectorySeparatorChar)+1).Replace("\\", "/");
         }
         #endregion
     }
