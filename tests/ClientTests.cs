@@ -1,9 +1,13 @@
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Threading;
 using System.Windows.Forms;
 using DalriBex.Logic;
+using DalriBex.Objects;
 using DalriBex.View;
 using Microsoft.Win32;
 using Xunit;
@@ -22,13 +26,43 @@ namespace DalriBex.Tests
     {
         public ClientFixture()
         {
-            String Work = Path.Combine(Path.GetTempPath(), "dalribex-" + Guid.NewGuid().ToString("N"));
-            Directory.CreateDirectory(Work);
+            String Work = ClientTests.NewFolder();
             foreach (String Icon in Directory.GetFiles(AppDomain.CurrentDomain.BaseDirectory, "*.ico"))
             {
                 File.Copy(Icon, Path.Combine(Work, Path.GetFileName(Icon)));
             }
             Directory.SetCurrentDirectory(Work);
+        }
+    }
+
+    /// <summary>
+    /// Der Sync-Server-Stand-in aus stubs/ auf einem freien Port mit frischem Datenordner;
+    /// der Client erreicht ihn ueber den Proxy
+    /// </summary>
+    public sealed class SyncServer : IDisposable
+    {
+        // Der Ordner des Kontos demouser
+        public readonly String Data;
+
+        private readonly Process Server;
+
+        public SyncServer()
+        {
+            String Root = ClientTests.NewFolder();
+            Data = Directory.CreateDirectory(Path.Combine(Root, ClientTests.User)).FullName;
+            String Script = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "stubs", "sync_server.py");
+            Server = Process.Start(new ProcessStartInfo("python3", "\"" + Script + "\" 0 \"" + Root + "\"")
+            {
+                UseShellExecute = false,
+                RedirectStandardOutput = true
+            });
+            int Port = int.Parse(Server.StandardOutput.ReadLine().Split(':').Last());
+            WebRequest.DefaultWebProxy = new WebProxy("127.0.0.1", Port);
+        }
+
+        public void Dispose()
+        {
+            Server.Kill();
         }
     }
 
@@ -46,9 +80,69 @@ namespace DalriBex.Tests
     [TestCaseOrderer("DalriBex.Tests.ByName", "DalriBex.Tests")]
     public class ClientTests : IClassFixture<ClientFixture>
     {
+        // Das Konto aus stubs/accounts.txt und der MD5 Hash seines Passworts
+        public const String User = "demouser";
+        private const String Pass = "geheim";
+        private const String Hash = "e8636ea013e682faf61f56ce1cb1ab5c";
+
+        public static String NewFolder()
+        {
+            return Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "dalribex-" + Guid.NewGuid().ToString("N"))).FullName;
+        }
+
         private static frm_Config ConfigWindow()
         {
             return Application.OpenForms.OfType<frm_Config>().Single();
+        }
+
+        // Gibt den Knopf des Konfigurationsfensters aus
+        private static Button ConfigButton(String Name)
+        {
+            return (Button)ConfigWindow().Controls[Name];
+        }
+
+        // Traegt das Konto ins Konfigurationsfenster ein und drueckt OK
+        private static void EnterAccount(String Name, String Password, String Folder)
+        {
+            ControlerMain.getInstance().getGui().showConfig();
+            frm_Config Window = ConfigWindow();
+            Window.l_Error.Text = "";
+            Window.tb_Name.Text = Name;
+            Window.tb_Pass.Text = Password;
+            Window.tb_Folder.Text = Folder;
+            ConfigButton("btn_OK").PerformClick();
+        }
+
+        // Speichert das Konto mit einem frischen lokalen Ordner und startet den Client
+        private static String StartWithAccount()
+        {
+            String Local = NewFolder();
+            ControlerMain.getInstance().wirteConfig(new Config(User, Hash, Local));
+            ControlerMain.getInstance().start();
+            return Local;
+        }
+
+        private static void Put(String Folder, String RelativePath, String Text)
+        {
+            String Target = Path.Combine(Folder, RelativePath);
+            Directory.CreateDirectory(Path.GetDirectoryName(Target));
+            File.WriteAllText(Target, Text);
+        }
+
+        // Speichert wie ein Editor, der atomar speichert: der Client sieht nur die fertige Datei
+        private static void Save(String Target, String Text)
+        {
+            String Temp = Path.GetTempFileName();
+            File.WriteAllText(Temp, Text);
+            if (File.Exists(Target)) File.Replace(Temp, Target, null);
+            else File.Move(Temp, Target);
+        }
+
+        // Wartet bis zu zehn Sekunden auf die Bedingung
+        private static void Eventually(Func<bool> Condition, String What)
+        {
+            for (int I = 0; I < 100 && !Condition(); I++) Thread.Sleep(100);
+            Assert.True(Condition(), What);
         }
 
         [Fact]
@@ -62,6 +156,171 @@ namespace DalriBex.Tests
             {
                 Assert.Equal(Application.ExecutablePath, Key.GetValue("DalriBex"));
             }
+        }
+
+        [Fact]
+        public void Job2_AccountSetup_RejectsBadInputAndSavesNothing()
+        {
+            using (new SyncServer())
+            {
+                File.Delete("config.bin");
+                String Local = NewFolder();
+                var Cases = new[]
+                {
+                    new[] { "demo", Pass, Local, "Bitte geben Sie einen Gültigen Benutzername an." },
+                    new[] { User, "ge", Local, "Bitte geben Sie einen Gültiges Passwort an." },
+                    new[] { User, Pass, Path.Combine(Local, "fehlt"), "Bitte geben Sie einen Gültigen Ordner an." },
+                    new[] { User, "falsch", Local, "Die Account daten Stimmen nicht" },
+                    new[] { "fremder", Pass, Local, "Die Account daten Stimmen nicht" },
+                };
+                foreach (String[] Case in Cases)
+                {
+                    EnterAccount(Case[0], Case[1], Case[2]);
+                    Assert.Equal(Case[3], ConfigWindow().l_Error.Text);
+                    Assert.True(ConfigWindow().Visible);
+                    Assert.False(File.Exists("config.bin"));
+                }
+            }
+        }
+
+        [Fact]
+        public void Job2_AccountSetup_SavesAccountAndStartsSync()
+        {
+            using (SyncServer Server = new SyncServer())
+            {
+                Put(Server.Data, "docs/a.txt", "hallo");
+                String Local = NewFolder();
+
+                EnterAccount(User, Pass, Local);
+
+                Assert.False(ConfigWindow().Visible);
+                Assert.True(ControlerMain.getInstance().readConfig());
+                Config Saved = ControlerMain.getInstance().getConfig();
+                Assert.Equal(new[] { User, Hash, Local }, new[] { Saved.UserName, Saved.UserPass, Saved.Folder });
+                Assert.Equal("hallo", File.ReadAllText(Path.Combine(Local, "docs/a.txt")));
+            }
+        }
+
+        [Fact]
+        public void Job3_ChooseFolder_FillsFolderField()
+        {
+            ControlerMain.getInstance().getGui().showConfig();
+            ConfigWindow().tb_Folder.Text = "";
+            System.Windows.Forms.Timer Timer = new System.Windows.Forms.Timer { Interval = 200 };
+            Timer.Tick += (Sender, Args) =>
+            {
+                Form Dialog = Application.OpenForms.Cast<Form>().FirstOrDefault(Open => !(Open is frm_Config));
+                if (Dialog == null) return;
+                Timer.Stop();
+                TreeView Tree = Dialog.Controls.OfType<TreeView>().Single();
+                Tree.SelectedNode = Tree.Nodes[0].Nodes[0];
+                ((Button)Dialog.AcceptButton).PerformClick();
+            };
+            Timer.Start();
+
+            ConfigButton("btn_Folder").PerformClick();
+
+            Assert.Equal(Environment.GetFolderPath(Environment.SpecialFolder.Personal), ConfigWindow().tb_Folder.Text);
+        }
+
+        [Fact]
+        public void Job4_StartWithSavedAccount_DownloadsFoldersAndNewerFiles()
+        {
+            using (SyncServer Server = new SyncServer())
+            {
+                Directory.CreateDirectory(Path.Combine(Server.Data, "leer/unter"));
+                Put(Server.Data, "oben.txt", "oben");
+                Put(Server.Data, "docs/neu.txt", "vom Server");
+                Put(Server.Data, "docs/eigen.txt", "vom Server");
+                File.SetLastWriteTime(Path.Combine(Server.Data, "docs/eigen.txt"), new DateTime(2000, 1, 1));
+                String Local = NewFolder();
+                Put(Local, "docs/neu.txt", "alt");
+                File.SetLastWriteTime(Path.Combine(Local, "docs/neu.txt"), new DateTime(2000, 1, 1));
+                Put(Local, "docs/eigen.txt", "lokal");
+                ControlerMain.getInstance().wirteConfig(new Config(User, Hash, Local));
+
+                ControlerMain.getInstance().start();
+
+                Assert.True(Directory.Exists(Path.Combine(Local, "leer/unter")));
+                Assert.Equal("oben", File.ReadAllText(Path.Combine(Local, "oben.txt")));
+                Assert.Equal("vom Server", File.ReadAllText(Path.Combine(Local, "docs/neu.txt")));
+                Assert.Equal("lokal", File.ReadAllText(Path.Combine(Local, "docs/eigen.txt")));
+            }
+        }
+
+        [Fact]
+        public void Job5_WatchAndUpload_SendsLocalChanges()
+        {
+            using (SyncServer Server = new SyncServer())
+            {
+                Put(Server.Data, "docs/weg.txt", "weg");
+                Directory.CreateDirectory(Path.Combine(Server.Data, "alt"));
+                String Local = StartWithAccount();
+                String Remote = Server.Data;
+
+                Directory.CreateDirectory(Path.Combine(Local, "neu"));
+                Eventually(() => Directory.Exists(Path.Combine(Remote, "neu")), "neuer Ordner");
+                Save(Path.Combine(Local, "neu/b.txt"), "eins");
+                Eventually(() => File.Exists(Path.Combine(Remote, "neu/b.txt")) && File.ReadAllText(Path.Combine(Remote, "neu/b.txt")) == "eins", "neue Datei");
+                Save(Path.Combine(Local, "neu/b.txt"), "zwei");
+                Eventually(() => File.ReadAllText(Path.Combine(Remote, "neu/b.txt")) == "zwei", "geaenderte Datei");
+                File.Delete(Path.Combine(Local, "docs/weg.txt"));
+                Eventually(() => !File.Exists(Path.Combine(Remote, "docs/weg.txt")), "geloeschte Datei");
+                Directory.Delete(Path.Combine(Local, "alt"));
+                Eventually(() => !Directory.Exists(Path.Combine(Remote, "alt")), "geloeschter Ordner");
+            }
+        }
+
+        [Fact]
+        public void Job6_Refresh_FetchesNewServerFiles()
+        {
+            using (SyncServer Server = new SyncServer())
+            {
+                String Local = StartWithAccount();
+                Put(Server.Data, "spaeter.txt", "nachgereicht");
+
+                ControlerMain.getInstance().getControlerData().syncFiles();
+
+                Assert.Equal("nachgereicht", File.ReadAllText(Path.Combine(Local, "spaeter.txt")));
+            }
+        }
+
+        [Fact]
+        public void Job7_Config_ShowsSavedAccount()
+        {
+            using (new SyncServer())
+            {
+                String Local = StartWithAccount();
+                ConfigWindow().tb_Name.Text = "";
+                ConfigWindow().tb_Folder.Text = "";
+
+                ControlerMain.getInstance().getGui().showConfig();
+
+                Assert.True(ConfigWindow().Visible);
+                Assert.Equal(User, ConfigWindow().tb_Name.Text);
+                Assert.Equal(Local, ConfigWindow().tb_Folder.Text);
+            }
+        }
+
+        [Fact]
+        public void Job8_Cancel_HidesConfigWindow()
+        {
+            ControlerMain.getInstance().getGui().showConfig();
+
+            ConfigButton("btn_cancle").PerformClick();
+
+            Assert.False(ConfigWindow().Visible);
+        }
+
+        [Fact]
+        public void Job9_Beenden_ClosesTheProgram()
+        {
+            frm_Config Window = ConfigWindow();
+
+            ControlerMain.getInstance().Stop();
+
+            Assert.True(Window.IsDisposed);
+            Assert.Empty(Application.OpenForms);
         }
     }
 }
