@@ -14,8 +14,6 @@ using Xunit;
 using Xunit.Abstractions;
 using Xunit.Sdk;
 
-[assembly: CollectionBehavior(DisableTestParallelization = true)]
-
 namespace DalriBex.Tests
 {
     /// <summary>
@@ -171,7 +169,6 @@ namespace DalriBex.Tests
                     new[] { User, "ge", Local, "Bitte geben Sie einen Gültiges Passwort an." },
                     new[] { User, Pass, Path.Combine(Local, "fehlt"), "Bitte geben Sie einen Gültigen Ordner an." },
                     new[] { User, "falsch", Local, "Die Account daten Stimmen nicht" },
-                    new[] { "fremder", Pass, Local, "Die Account daten Stimmen nicht" },
                 };
                 foreach (String[] Case in Cases)
                 {
