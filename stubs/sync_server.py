@@ -1,9 +1,9 @@
 # Stand-in for the DalriBex sync server (index.php), written from the calls in src/Logic/ControlerData.cs; not the real server.
 """Serves each account's files from DATA/<UserName>/ on 127.0.0.1.
 
-Usage: python3 stubs/sync_server.py PORT DATA [ACCOUNTS]
+Usage: python3 stubs/sync_server.py PORT DATA
 PORT 0 takes a free port; the first line printed names the port in use.
-ACCOUNTS (default: accounts.txt beside this file) holds one account a line: name and password.
+accounts.txt beside this file holds one account a line: name and password.
 The client reaches it with http_proxy=http://127.0.0.1:PORT, so a request names either an
 absolute URL or a path; only its query counts."""
 import email.parser
@@ -118,7 +118,7 @@ def main():
         sys.exit(__doc__)
     server = ThreadingHTTPServer(('127.0.0.1', int(sys.argv[1])), Handler)
     server.data = os.path.realpath(sys.argv[2])
-    server.accounts = load_accounts(sys.argv[3] if len(sys.argv) > 3 else os.path.join(os.path.dirname(os.path.abspath(__file__)), 'accounts.txt'))
+    server.accounts = load_accounts(os.path.join(os.path.dirname(os.path.abspath(__file__)), 'accounts.txt'))
     print('Listening on 127.0.0.1:%d' % server.server_address[1], flush=True)
     server.serve_forever()
 
