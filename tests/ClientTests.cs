@@ -111,10 +111,9 @@ namespace DalriBex.Tests
             ConfigButton("btn_OK").PerformClick();
         }
 
-        // Speichert das Konto mit einem frischen lokalen Ordner und startet den Client
-        private static String StartWithAccount()
+        // Speichert das Konto mit dem lokalen Ordner und startet den Client
+        private static String StartWithAccount(String Local)
         {
-            String Local = NewFolder();
             ControlerMain.getInstance().wirteConfig(new Config(User, Hash, Local));
             ControlerMain.getInstance().start();
             return Local;
@@ -234,9 +233,8 @@ namespace DalriBex.Tests
                 Put(Local, "docs/neu.txt", "alt");
                 File.SetLastWriteTime(Path.Combine(Local, "docs/neu.txt"), new DateTime(2000, 1, 1));
                 Put(Local, "docs/eigen.txt", "lokal");
-                ControlerMain.getInstance().wirteConfig(new Config(User, Hash, Local));
 
-                ControlerMain.getInstance().start();
+                StartWithAccount(Local);
 
                 Assert.True(Directory.Exists(Path.Combine(Local, "leer/unter")));
                 Assert.Equal("oben", File.ReadAllText(Path.Combine(Local, "oben.txt")));
@@ -252,7 +250,7 @@ namespace DalriBex.Tests
             {
                 Put(Server.Data, "docs/weg.txt", "weg");
                 Directory.CreateDirectory(Path.Combine(Server.Data, "alt"));
-                String Local = StartWithAccount();
+                String Local = StartWithAccount(NewFolder());
                 String Remote = Server.Data;
 
                 Directory.CreateDirectory(Path.Combine(Local, "neu"));
@@ -273,7 +271,7 @@ namespace DalriBex.Tests
         {
             using (SyncServer Server = new SyncServer())
             {
-                String Local = StartWithAccount();
+                String Local = StartWithAccount(NewFolder());
                 Put(Server.Data, "spaeter.txt", "nachgereicht");
 
                 ControlerMain.getInstance().getControlerData().syncFiles();
@@ -287,7 +285,7 @@ namespace DalriBex.Tests
         {
             using (new SyncServer())
             {
-                String Local = StartWithAccount();
+                String Local = StartWithAccount(NewFolder());
                 ConfigWindow().tb_Name.Text = "";
                 ConfigWindow().tb_Folder.Text = "";
 
