@@ -14,6 +14,8 @@ namespace DalriBex.Logic {
         public ControlerGUI() {
             addTryIcon();
             frm_Config = new frm_Config();
+            // Mit dem Handle des Fensters kann setTryIcon an den GUI Thread weiterreichen
+            IntPtr Handle = frm_Config.Handle;
         }
 
         private void addTryIcon() {
@@ -63,6 +65,11 @@ namespace DalriBex.Logic {
         }
 
         public void setTryIcon(TrayIconState TrayIconState) {
+            // Der FileWatcher ruft aus anderen Threads, das Tray Icon darf nur der GUI Thread aendern
+            if (frm_Config.InvokeRequired) {
+                frm_Config.BeginInvoke(new Action<TrayIconState>(setTryIcon), TrayIconState);
+                return;
+            }
             Icon icon = null;
             switch(TrayIconState){
                 case TrayIconState.Working:
@@ -75,7 +82,9 @@ namespace DalriBex.Logic {
                     icon = new Icon("fail.ico");
                     break;
             }
+            Icon oldIcon = notico.Icon;
             notico.Icon = icon;
+            oldIcon.Dispose();
         }
 
         public void removeTrayIcon() {
