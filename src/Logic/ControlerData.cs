@@ -5,6 +5,7 @@ using System.IO;
 using DalriBex.Objects;
 using DalriBex.Objects.constants;
 using System.Net;
+using System.Threading;
 
 namespace DalriBex.Logic
 {
@@ -24,6 +25,9 @@ namespace DalriBex.Logic
 
         // Dateien Collection
         private BBFileCollection Files;
+
+        // Die Ereignisse, die auf einen Vergleich warten
+        private int WaitingCompares = 0;
         #endregion
 
         #region Konstruktor
@@ -161,6 +165,21 @@ namespace DalriBex.Logic
                 ControlerData.addFile(File.getRelativFolder(), File.Path);
             }
 
+        }
+
+        /// <summary>
+        /// Die Ereignisse des FileWatchers kommen parallel: es vergleicht immer nur ein Thread,
+        /// und was waehrend seines Vergleichs geschah, vergleicht er danach noch einmal
+        /// </summary>
+        private void requestCompare()
+        {
+            if (Interlocked.Increment(ref WaitingCompares) > 1) return;
+            do
+            {
+                Interlocked.Exchange(ref WaitingCompares, 1);
+                try { compare(); }
+                catch { Interlocked.Exchange(ref WaitingCompares, 0); throw; }
+            } while (Interlocked.Decrement(ref WaitingCompares) > 0);
         }
 
         /// <summary>
@@ -308,7 +327,7 @@ namespace DalriBex.Logic
         /// </summary>
         private static void OnRenamed(object source, RenamedEventArgs e) {
             Console.WriteLine("File: " + e.FullPath + " " + e.ChangeType);
-            ControlerMain.getInstance().getControlerData().compare();
+            ControlerMain.getInstance().getControlerData().requestCompare();
         }
 
         /// <summary>
@@ -316,7 +335,7 @@ namespace DalriBex.Logic
         /// </summary>
         private static void OnDelete(object source, FileSystemEventArgs e) {
             Console.WriteLine("File: " + e.FullPath + " " + e.ChangeType);
-            ControlerMain.getInstance().getControlerData().compare();
+            ControlerMain.getInstance().getControlerData().requestCompare();
         }
 
         /// <summary>
@@ -324,7 +343,7 @@ namespace DalriBex.Logic
         /// </summary>
         private static void OnCreate(object source, FileSystemEventArgs e)
         {
-            ControlerMain.getInstance().getControlerData().compare();
+            ControlerMain.getInstance().getControlerData().requestCompare();
         }
 
         /// <summary>
@@ -332,7 +351,7 @@ namespace DalriBex.Logic
         /// </summary>
         private static void OnChanged(object source, FileSystemEventArgs e)
         {
-            ControlerMain.getInstance().getControlerData().compare();
+            ControlerMain.getInstance().getControlerData().requestCompare();
         }
         #endregion
 
