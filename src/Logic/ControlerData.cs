@@ -267,7 +267,7 @@ namespace DalriBex.Logic
                 if (!isInsideFolder(cnf.folder, Path)) continue;
                 if (!File.Exists(cnf.folder + "/" + Path))
                 {
-                    String DownloadUrl = "http://" + cfg.CONSTANTS.DOMAIN_NAME + "/" + "index.php?Section=Data&Action=GetFile&AD=" + Path + "&UserName=" + cnf.UserName + "&UserPass=" + cnf.UserPass;
+                    String DownloadUrl = cfg.CONSTANTS.DOMAIN_PROTOKOLL + cfg.CONSTANTS.DOMAIN_NAME + "/" + "index.php?Section=Data&Action=GetFile&AD=" + Uri.EscapeDataString(Path) + "&UserName=" + cnf.UserName + "&UserPass=" + cnf.UserPass;
                     try
                     {
                         WebClient.DownloadFile(DownloadUrl, cnf.folder + "/" + Path);
@@ -276,13 +276,13 @@ namespace DalriBex.Logic
                 }
                 else
                 {
-                    DateTime Stamp = File.GetLastWriteTime(cnf.folder + "/" + Path);
+                    DateTime Stamp = File.GetLastWriteTimeUtc(cnf.folder + "/" + Path);
                     int fileTime = conv_Date2Timestam(Stamp);
                     int webTime = 0;
                     int.TryParse(Time, out webTime);
                     if (fileTime < webTime)
                     {
-                        String DownloadUrl = cfg.CONSTANTS.DOMAIN_PROTOKOLL + cfg.CONSTANTS.DOMAIN_NAME + "/" + "index.php?Section=Data&Action=GetFile&AD=" + Path + "&UserName=" + cnf.UserName + "&UserPass=" + cnf.UserPass;
+                        String DownloadUrl = cfg.CONSTANTS.DOMAIN_PROTOKOLL + cfg.CONSTANTS.DOMAIN_NAME + "/" + "index.php?Section=Data&Action=GetFile&AD=" + Uri.EscapeDataString(Path) + "&UserName=" + cnf.UserName + "&UserPass=" + cnf.UserPass;
                         try
                         {
                             WebClient.DownloadFile(DownloadUrl, cnf.folder + "/" + Path);
@@ -366,7 +366,7 @@ namespace DalriBex.Logic
             Config Config = ControlerMain.getInstance().getConfig();
             String Url = cfg.CONSTANTS.DOMAIN_PROTOKOLL + cfg.CONSTANTS.DOMAIN_NAME + "/" +
                 "index.php?Section=Data&Action=AddFolder&" +
-                "AD=" + newDir +
+                "AD=" + Uri.EscapeDataString(newDir) +
                 "&UserName=" + Config.UserName +
                 "&UserPass=" + Config.UserPass
                 ;
@@ -386,7 +386,7 @@ namespace DalriBex.Logic
             oldDir = oldDir.Replace("\\", "/");
             String Url = cfg.CONSTANTS.DOMAIN_PROTOKOLL + cfg.CONSTANTS.DOMAIN_NAME + "/" +
                 "index.php?Section=Data&Action=DeleteFolder&" +
-                "AD=" + oldDir +
+                "AD=" + Uri.EscapeDataString(oldDir) +
                 "&UserName=" + Config.UserName +
                 "&UserPass=" + Config.UserPass
                 ;
@@ -409,8 +409,8 @@ namespace DalriBex.Logic
             Config Config = ControlerMain.getInstance().getConfig();
             String Url = cfg.CONSTANTS.DOMAIN_PROTOKOLL + cfg.CONSTANTS.DOMAIN_NAME + "/" +
                 "index.php?Section=Data&Action=DeleteFile&" +
-                "FilePath=" + FileName +
-                "&AD=" + FileFolder +
+                "FilePath=" + Uri.EscapeDataString(FileName) +
+                "&AD=" + Uri.EscapeDataString(FileFolder) +
                 "&UserName=" + Config.UserName +
                 "&UserPass=" + Config.UserPass
                 ;
@@ -430,7 +430,7 @@ namespace DalriBex.Logic
             FilePath = FilePath.Replace("\\", "/");
             String Url = cfg.CONSTANTS.DOMAIN_PROTOKOLL + cfg.CONSTANTS.DOMAIN_NAME + "/" +
                 "index.php?Section=Data&Action=AddFile&" +
-                "AD=" + FilePath +
+                "AD=" + Uri.EscapeDataString(FilePath) +
                 "&UserName=" + Config.UserName +
                 "&UserPass=" + Config.UserPass
                 ;

@@ -48,7 +48,8 @@ namespace DalriBex.Objects
         public String getRelativPath()
         {
             Config Config = ControlerMain.getInstance().getConfig();
-            return this.Path.Substring(Config.Folder.Length).Replace("\\", "/");
+            // Ein Trenner am Ende des Ordners gehoert zum relativen Pfad
+            return this.Path.Substring(Config.Folder.TrimEnd('\\', '/').Length).Replace("\\", "/");
         }
 
         public String getRelativFolder()
