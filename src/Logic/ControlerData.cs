@@ -127,7 +127,8 @@ namespace DalriBex.Logic
             {
                 if (!Directory.Exists(Folder.Path))
                 {
-                    ControlerData.deleteFolder(Folder.getRelativPath());
+                    // Schlaegt das Loeschen fehl, wird es beim naechsten Vergleich wiederholt
+                    if (!ControlerData.deleteFolder(Folder.getRelativPath())) Folders.add(Folder);
                 }
             }
 
@@ -154,7 +155,8 @@ namespace DalriBex.Logic
             {
                 if (!OldFiles.isPathInCollection(File))
                 {
-                    ControlerData.addFile(File.getRelativFolder(), File.Path);
+                    // Schlaegt das Senden fehl, gilt die Datei beim naechsten Vergleich als geaendert
+                    if (!ControlerData.addFile(File.getRelativFolder(), File.Path)) File.LastChange = 0;
                 }
             }
 
@@ -162,7 +164,7 @@ namespace DalriBex.Logic
             BBFileCollection ChangedFiles = Files.getChancedFiles(OldFiles);
             foreach (BBFile File in ChangedFiles.getElemets())
             {
-                ControlerData.addFile(File.getRelativFolder(), File.Path);
+                if (!ControlerData.addFile(File.getRelativFolder(), File.Path)) File.LastChange = 0;
             }
 
         }
@@ -204,8 +206,17 @@ namespace DalriBex.Logic
         public void sync(String Folder)
         {
             ControlerMain.getInstance().getGui().setTryIcon(TrayIconState.Working);
-            syncFolder();
-            syncFiles();
+            // Ist der Server nicht erreichbar, zeigt das Tray Icon den Fehler
+            try
+            {
+                syncFolder();
+                syncFiles();
+            }
+            catch (WebException)
+            {
+                ControlerMain.getInstance().getGui().setTryIcon(TrayIconState.Error);
+                return;
+            }
             ControlerMain.getInstance().getGui().setTryIcon(TrayIconState.Idle);
         }
 
@@ -245,10 +256,6 @@ namespace DalriBex.Logic
         public void syncFiles()
         {
             if (ControlerMain.getInstance().getConfig() == null) return;
-            if (Watcher != null)
-            {
-                Watcher.EnableRaisingEvents = false;
-            }
                 String SyncUrl = cfg.CONSTANTS.DOMAIN_PROTOKOLL + cfg.CONSTANTS.DOMAIN_NAME + "/" +
                 "index.php?Section=GetFileIndex&" +
                 "UserName=" + ControlerMain.getInstance().getConfig().userName +
@@ -259,6 +266,11 @@ namespace DalriBex.Logic
             String Data = WebClient.DownloadString(SyncUrl);
             String[] Lines = Data.Split(new String[] { "<>" }, StringSplitOptions.RemoveEmptyEntries);
             Config cnf = ControlerMain.getInstance().getConfig();
+            // Erst wenn der Index da ist, pausiert der Watcher fuer die eigenen Downloads
+            if (Watcher != null)
+            {
+                Watcher.EnableRaisingEvents = false;
+            }
             foreach (String Line in Lines)
             {
                 String[] pieces = Line.Split(':');
@@ -379,7 +391,7 @@ namespace DalriBex.Logic
         /// <summary>
         /// Löscht einen Ordner im Cloud Konto
         /// </summary>
-        public static void deleteFolder(String oldDir)
+        public static bool deleteFolder(String oldDir)
         {
             ControlerMain.getInstance().getGui().setTryIcon(TrayIconState.Working);
             Config Config = ControlerMain.getInstance().getConfig();
@@ -396,8 +408,13 @@ namespace DalriBex.Logic
             {
                 WebClient.DownloadString(Url);
             }
-            catch (Exception) { }
+            catch (Exception)
+            {
+                ControlerMain.getInstance().getGui().setTryIcon(TrayIconState.Error);
+                return false;
+            }
             ControlerMain.getInstance().getGui().setTryIcon(TrayIconState.Idle);
+            return true;
         }
 
         /// <summary>
@@ -423,7 +440,7 @@ namespace DalriBex.Logic
         /// <summary>
         /// Fügt eine Datei den Cloud Konto zu
         /// </summary>
-        public static void addFile(String FilePath, String AbsolutePath)
+        public static bool addFile(String FilePath, String AbsolutePath)
         {
             ControlerMain.getInstance().getGui().setTryIcon(TrayIconState.Working);
             Config Config = ControlerMain.getInstance().getConfig();
@@ -440,8 +457,13 @@ namespace DalriBex.Logic
                 byte[] responseArray = WebClient.UploadFile(Url, "POST", AbsolutePath);
                 String d = System.Text.Encoding.UTF8.GetString(responseArray, 0, responseArray.Length);
             }
-            catch (Exception) { }
+            catch (Exception)
+            {
+                ControlerMain.getInstance().getGui().setTryIcon(TrayIconState.Error);
+                return false;
+            }
             ControlerMain.getInstance().getGui().setTryIcon(TrayIconState.Idle);
+            return true;
         }
 
         // Validiert den User

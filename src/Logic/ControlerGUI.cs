@@ -1,5 +1,6 @@
 using System;
 using System.Drawing;
+using System.Net;
 using System.Windows.Forms;
 using DalriBex.Objects;
 using DalriBex.View;
@@ -110,14 +111,23 @@ namespace DalriBex.Logic {
                 return;
             }
 
-            bool szResult = ControlerMain.getInstance().getControlerData().checkUser(szuserName,Crypt.GetMD5Hash(szPass));
+            bool szResult;
+            try {
+                szResult = ControlerMain.getInstance().getControlerData().checkUser(szuserName,Crypt.GetMD5Hash(szPass));
+            } catch (WebException) {
+                frm_Config.l_Error.Text = "Der Server ist nicht erreichbar.";
+                return;
+            }
             if (!szResult) {
                 frm_Config.l_Error.Text = "Die Account daten Stimmen nicht";
                 return;
             }
             
             Config szConfig = new Config(szuserName,Crypt.GetMD5Hash(szPass), szPath);
-            ControlerMain.getInstance().wirteConfig(szConfig);
+            if (!ControlerMain.getInstance().wirteConfig(szConfig)) {
+                frm_Config.l_Error.Text = "Die Konfiguration konnte nicht gespeichert werden.";
+                return;
+            }
             ControlerMain.getInstance().start();
             frm_Config.Hide();
         }
@@ -131,7 +141,11 @@ namespace DalriBex.Logic {
         }
 
         private static void Action2Click(Object sender, EventArgs e) {
-            ControlerMain.getInstance().getControlerData().syncFiles();
+            try {
+                ControlerMain.getInstance().getControlerData().syncFiles();
+            } catch (WebException) {
+                ControlerMain.getInstance().getGui().setTryIcon(TrayIconState.Error);
+            }
         }
 
         private static void Action1Click(Object sender, EventArgs e) {

@@ -124,7 +124,8 @@ namespace DalriBex.Logic
         /// Schreibt die Konfuguration
         /// </summary>
         /// <param name="Config">Die Configuration</param>
-        public void wirteConfig(Config Config)
+        /// <returns>false, wenn die Datei nicht geschrieben werden konnte</returns>
+        public bool wirteConfig(Config Config)
         {
             #region Binary Serialize
             try
@@ -135,9 +136,10 @@ namespace DalriBex.Logic
                     bin.Serialize(stream, Config);
                 }
             }
-            catch{ }
+            catch{ return false; }
             #endregion
 
+            return true;
         }
 
         /// <summary>

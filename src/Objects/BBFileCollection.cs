@@ -42,7 +42,7 @@ namespace DalriBex.Objects
                 BBFile localFile = this.Elements[I];
                 if (File.LastChange != localFile.LastChange && File.Path == localFile.Path)
                 {
-                    acc.add(File);
+                    acc.add(localFile);
                 }
             }
             return acc;
