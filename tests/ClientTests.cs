@@ -4,6 +4,7 @@ using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Net;
+using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
 using DalriBex.Logic;
@@ -18,12 +19,14 @@ namespace DalriBex.Tests
 {
     /// <summary>
     /// Der Client ist ein Singleton, das config.bin und seine Icons im Arbeitsordner sucht:
-    /// alle Tests laufen nacheinander in einem temporaeren Arbeitsordner
+    /// alle Tests laufen nacheinander in einem temporaeren Arbeitsordner, in einer Zeitzone abseits von UTC
     /// </summary>
     public class ClientFixture
     {
         public ClientFixture()
         {
+            Environment.SetEnvironmentVariable("TZ", "Europe/Berlin");
+            TimeZoneInfo.ClearCachedData();
             String Work = ClientTests.NewFolder();
             foreach (String Icon in Directory.GetFiles(AppDomain.CurrentDomain.BaseDirectory, "*.ico"))
             {
@@ -83,6 +86,9 @@ namespace DalriBex.Tests
         private const String Pass = "geheim";
         private const String Hash = "e8636ea013e682faf61f56ce1cb1ab5c";
 
+        // Ein Name mit Zeichen, die in einer URL etwas bedeuten
+        private const String Special = "a+b & c#d";
+
         public static String NewFolder()
         {
             return Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "dalribex-" + Guid.NewGuid().ToString("N"))).FullName;
@@ -97,6 +103,13 @@ namespace DalriBex.Tests
         private static Button ConfigButton(String Name)
         {
             return (Button)ConfigWindow().Controls[Name];
+        }
+
+        // Der Eintrag im Menue des Tray Icons
+        private static MenuItem TrayMenu(String Text)
+        {
+            NotifyIcon Tray = (NotifyIcon)typeof(ControlerGUI).GetField("notico", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+            return Tray.ContextMenu.MenuItems.Cast<MenuItem>().Single(Item => Item.Text == Text);
         }
 
         // Traegt das Konto ins Konfigurationsfenster ein und drueckt OK
@@ -176,7 +189,17 @@ namespace DalriBex.Tests
                     Assert.True(ConfigWindow().Visible);
                     Assert.False(File.Exists("config.bin"));
                 }
+
+                // config.bin laesst sich nicht schreiben
+                Directory.CreateDirectory("config.bin");
+                EnterAccount(User, Pass, Local);
+                Directory.Delete("config.bin");
+                Assert.Equal("Die Konfiguration konnte nicht gespeichert werden.", ConfigWindow().l_Error.Text);
             }
+
+            EnterAccount(User, Pass, NewFolder());
+            Assert.Equal("Der Server ist nicht erreichbar.", ConfigWindow().l_Error.Text);
+            Assert.True(ConfigWindow().Visible);
         }
 
         [Fact]
@@ -226,57 +249,94 @@ namespace DalriBex.Tests
             {
                 Directory.CreateDirectory(Path.Combine(Server.Data, "leer/unter"));
                 Put(Server.Data, "oben.txt", "oben");
+                Put(Server.Data, Special + ".txt", "besonders");
                 Put(Server.Data, "docs/neu.txt", "vom Server");
                 Put(Server.Data, "docs/eigen.txt", "vom Server");
                 File.SetLastWriteTime(Path.Combine(Server.Data, "docs/eigen.txt"), new DateTime(2000, 1, 1));
                 String Local = NewFolder();
                 Put(Local, "docs/neu.txt", "alt");
-                File.SetLastWriteTime(Path.Combine(Local, "docs/neu.txt"), new DateTime(2000, 1, 1));
+                File.SetLastWriteTimeUtc(Path.Combine(Local, "docs/neu.txt"), DateTime.UtcNow.AddMinutes(-30));
                 Put(Local, "docs/eigen.txt", "lokal");
 
                 StartWithAccount(Local);
 
                 Assert.True(Directory.Exists(Path.Combine(Local, "leer/unter")));
                 Assert.Equal("oben", File.ReadAllText(Path.Combine(Local, "oben.txt")));
+                Assert.Equal("besonders", File.ReadAllText(Path.Combine(Local, Special + ".txt")));
                 Assert.Equal("vom Server", File.ReadAllText(Path.Combine(Local, "docs/neu.txt")));
                 Assert.Equal("lokal", File.ReadAllText(Path.Combine(Local, "docs/eigen.txt")));
+            }
+
+            // Ohne Server startet der Client trotzdem und beobachtet den Ordner
+            String Offline = StartWithAccount(NewFolder());
+            using (SyncServer Server = new SyncServer())
+            {
+                Save(Path.Combine(Offline, "neu.txt"), "neu");
+                Eventually(() => File.Exists(Path.Combine(Server.Data, "neu.txt")), "Aenderung nach dem Start ohne Server");
             }
         }
 
         [Fact]
         public void Job5_WatchAndUpload_SendsLocalChanges()
         {
+            String Local;
             using (SyncServer Server = new SyncServer())
             {
-                Put(Server.Data, "docs/weg.txt", "weg");
-                Directory.CreateDirectory(Path.Combine(Server.Data, "alt"));
-                String Local = StartWithAccount(NewFolder());
+                String Neu = "neu " + Special, Weg = "docs/weg " + Special + ".txt", Alt = "alt " + Special;
+                Put(Server.Data, Weg, "weg");
+                Directory.CreateDirectory(Path.Combine(Server.Data, Alt));
+                // Der Ordner ist mit einem Trenner am Ende eingetragen
+                Local = StartWithAccount(NewFolder() + Path.DirectorySeparatorChar);
                 String Remote = Server.Data;
 
-                Directory.CreateDirectory(Path.Combine(Local, "neu"));
-                Eventually(() => Directory.Exists(Path.Combine(Remote, "neu")), "neuer Ordner");
-                Save(Path.Combine(Local, "neu/b.txt"), "eins");
-                Eventually(() => File.Exists(Path.Combine(Remote, "neu/b.txt")) && File.ReadAllText(Path.Combine(Remote, "neu/b.txt")) == "eins", "neue Datei");
-                Save(Path.Combine(Local, "neu/b.txt"), "zwei");
-                Eventually(() => File.ReadAllText(Path.Combine(Remote, "neu/b.txt")) == "zwei", "geaenderte Datei");
-                File.Delete(Path.Combine(Local, "docs/weg.txt"));
-                Eventually(() => !File.Exists(Path.Combine(Remote, "docs/weg.txt")), "geloeschte Datei");
-                Directory.Delete(Path.Combine(Local, "alt"));
-                Eventually(() => !Directory.Exists(Path.Combine(Remote, "alt")), "geloeschter Ordner");
+                Directory.CreateDirectory(Path.Combine(Local, Neu));
+                Eventually(() => Directory.Exists(Path.Combine(Remote, Neu)), "neuer Ordner");
+                Save(Path.Combine(Local, Neu, "b.txt"), "eins");
+                Eventually(() => File.Exists(Path.Combine(Remote, Neu, "b.txt")) && File.ReadAllText(Path.Combine(Remote, Neu, "b.txt")) == "eins", "neue Datei");
+                Save(Path.Combine(Local, Neu, "b.txt"), "zwei");
+                Eventually(() => File.ReadAllText(Path.Combine(Remote, Neu, "b.txt")) == "zwei", "geaenderte Datei");
+                Save(Path.Combine(Local, "oben.txt"), "oben");
+                Eventually(() => File.Exists(Path.Combine(Remote, "oben.txt")), "neue Datei direkt im Ordner");
+                File.Delete(Path.Combine(Local, Weg));
+                Eventually(() => !File.Exists(Path.Combine(Remote, Weg)), "geloeschte Datei");
+                Directory.Delete(Path.Combine(Local, Alt));
+                Eventually(() => !Directory.Exists(Path.Combine(Remote, Alt)), "geloeschter Ordner");
+
+                // Viele Dateien auf einmal loesen parallele Ereignisse aus
+                for (int I = 0; I < 20; I++) Put(Local, "viele" + I + ".txt", "" + I);
+                Eventually(() => Enumerable.Range(0, 20).All(I => File.Exists(Path.Combine(Remote, "viele" + I + ".txt"))), "viele Dateien");
+            }
+
+            // Ohne Server scheitert das Senden; die Datei geht beim naechsten Vergleich mit
+            Save(Path.Combine(Local, "spaeter.txt"), "spaeter");
+            Thread.Sleep(1000);
+            using (SyncServer Server = new SyncServer())
+            {
+                Save(Path.Combine(Local, "oben.txt"), "wieder");
+                Eventually(() => File.Exists(Path.Combine(Server.Data, "spaeter.txt")), "nachgereichte Datei");
             }
         }
 
         [Fact]
         public void Job6_Refresh_FetchesNewServerFiles()
         {
+            String Local;
             using (SyncServer Server = new SyncServer())
             {
-                String Local = StartWithAccount(NewFolder());
+                Local = StartWithAccount(NewFolder());
                 Put(Server.Data, "spaeter.txt", "nachgereicht");
 
-                ControlerMain.getInstance().getControlerData().syncFiles();
+                TrayMenu("&Refresh").PerformClick();
 
                 Assert.Equal("nachgereicht", File.ReadAllText(Path.Combine(Local, "spaeter.txt")));
+            }
+
+            // Ohne Server scheitert Refresh, der Ordner bleibt beobachtet
+            TrayMenu("&Refresh").PerformClick();
+            using (SyncServer Server = new SyncServer())
+            {
+                Save(Path.Combine(Local, "danach.txt"), "danach");
+                Eventually(() => File.Exists(Path.Combine(Server.Data, "danach.txt")), "Aenderung nach dem Ausfall");
             }
         }
 
