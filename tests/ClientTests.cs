@@ -139,12 +139,12 @@ namespace DalriBex.Tests
             File.WriteAllText(Target, Text);
         }
 
-        // Speichert wie ein Editor, der atomar speichert: der Client sieht nur die fertige Datei
-        private static void Save(String Target, String Text)
+        // Speichert wie ein Editor, der atomar speichert (mit Sicherungskopie): der Client sieht nur die fertige Datei
+        private static void Save(String Target, String Text, String Backup = null)
         {
             String Temp = Path.GetTempFileName();
             File.WriteAllText(Temp, Text);
-            if (File.Exists(Target)) File.Replace(Temp, Target, null);
+            if (File.Exists(Target)) File.Replace(Temp, Target, Backup);
             else File.Move(Temp, Target);
         }
 
@@ -295,6 +295,8 @@ namespace DalriBex.Tests
                 Eventually(() => File.Exists(Path.Combine(Remote, Neu, "b.txt")) && File.ReadAllText(Path.Combine(Remote, Neu, "b.txt")) == "eins", "neue Datei");
                 Save(Path.Combine(Local, Neu, "b.txt"), "zwei");
                 Eventually(() => File.ReadAllText(Path.Combine(Remote, Neu, "b.txt")) == "zwei", "geaenderte Datei");
+                Save(Path.Combine(Local, Neu, "b.txt"), "drei", Path.Combine(Local, Neu, "b.txt~"));
+                Eventually(() => File.ReadAllText(Path.Combine(Remote, Neu, "b.txt")) == "drei", "geaenderte Datei mit Sicherungskopie");
                 Save(Path.Combine(Local, "oben.txt"), "oben");
                 Eventually(() => File.Exists(Path.Combine(Remote, "oben.txt")), "neue Datei direkt im Ordner");
                 File.Delete(Path.Combine(Local, Weg));

@@ -35,12 +35,12 @@ namespace DalriBex.Objects
         public BBFileCollection getChancedFiles(BBFileCollection BBFileCollection)
         {
             BBFileCollection acc = new BBFileCollection();
-            if (this.Elements.Count != BBFileCollection.getCount()) return acc;
             for (int I = 0; I < this.Elements.Count; I++)
             {
-                BBFile File = BBFileCollection.getByIndex(I);
+                // Kam eine Datei dazu oder fiel eine weg, stimmen die Indizes nicht mehr: verglichen wird ueber den Pfad
+                BBFile File = BBFileCollection.getElemets().Find(Old => Old.Path == this.Elements[I].Path);
                 BBFile localFile = this.Elements[I];
-                if (File.LastChange != localFile.LastChange && File.Path == localFile.Path)
+                if (File != null && File.LastChange != localFile.LastChange && File.Path == localFile.Path)
                 {
                     acc.add(localFile);
                 }
