@@ -309,13 +309,19 @@ namespace DalriBex.Tests
                 Eventually(() => Enumerable.Range(0, 20).All(I => File.Exists(Path.Combine(Remote, "viele" + I + ".txt"))), "viele Dateien");
             }
 
-            // Ohne Server scheitert das Senden; die Datei geht beim naechsten Vergleich mit
+            // Ohne Server scheitert das Senden; es geht beim naechsten Vergleich mit
+            Directory.CreateDirectory(Path.Combine(Local, "offline"));
+            Thread.Sleep(500);
             Save(Path.Combine(Local, "spaeter.txt"), "spaeter");
+            Thread.Sleep(500);
+            File.Delete(Path.Combine(Local, "viele0.txt"));
             Thread.Sleep(1000);
             using (SyncServer Server = new SyncServer())
             {
+                Put(Server.Data, "viele0.txt", "0");
                 Save(Path.Combine(Local, "oben.txt"), "wieder");
-                Eventually(() => File.Exists(Path.Combine(Server.Data, "spaeter.txt")), "nachgereichte Datei");
+                Eventually(() => Directory.Exists(Path.Combine(Server.Data, "offline")) && File.Exists(Path.Combine(Server.Data, "spaeter.txt")), "nachgereichter Ordner und Datei");
+                Eventually(() => !File.Exists(Path.Combine(Server.Data, "viele0.txt")), "nachgereichtes Loeschen");
             }
         }
 

@@ -137,16 +137,18 @@ namespace DalriBex.Logic
             {
                 if (!System.IO.File.Exists(File.Path))
                 {
-                    ControlerData.deleteFile(File.getRelativFolder(), File.getFileName());
+                    // Schlaegt das Loeschen fehl, wird es beim naechsten Vergleich wiederholt
+                    if (!ControlerData.deleteFile(File.getRelativFolder(), File.getFileName())) Files.add(File);
                 }
             }
 
             // Neuen Ordner hinzufügen
-            foreach (BBFile Folder in Folders.getElemets())
+            foreach (BBFile Folder in Folders.copy().getElemets())
             {
                 if (!OldFolders.isPathInCollection(Folder))
                 {
-                    ControlerData.addFolder(Folder.getRelativPath());
+                    // Schlaegt das Anlegen fehl, gilt der Ordner beim naechsten Vergleich wieder als neu
+                    if (!ControlerData.addFolder(Folder.getRelativPath())) Folders.getElemets().RemoveAll(Known => Known.Path == Folder.Path);
                 }
             }
 
@@ -371,7 +373,7 @@ namespace DalriBex.Logic
         /// <summary>
         /// Fügt einen neuen Ordner dem Cloud Konto zu
         /// </summary>
-        public static void addFolder(String newDir)
+        public static bool addFolder(String newDir)
         {
             ControlerMain.getInstance().getGui().setTryIcon(TrayIconState.Working);
             newDir = newDir.Replace("\\", "/");
@@ -384,8 +386,17 @@ namespace DalriBex.Logic
                 ;
             WebClient WebClient = new WebClient();
             WebClient.Encoding = System.Text.Encoding.UTF8;
-            WebClient.DownloadString(Url);
+            try
+            {
+                WebClient.DownloadString(Url);
+            }
+            catch (Exception)
+            {
+                ControlerMain.getInstance().getGui().setTryIcon(TrayIconState.Error);
+                return false;
+            }
             ControlerMain.getInstance().getGui().setTryIcon(TrayIconState.Idle);
+            return true;
         }
 
         /// <summary>
@@ -420,7 +431,7 @@ namespace DalriBex.Logic
         /// <summary>
         /// Löscht eine Datei im Cloud Konto
         /// </summary>
-        public static void deleteFile(String FileFolder, String FileName)
+        public static bool deleteFile(String FileFolder, String FileName)
         {
             ControlerMain.getInstance().getGui().setTryIcon(TrayIconState.Working);
             Config Config = ControlerMain.getInstance().getConfig();
@@ -433,8 +444,17 @@ namespace DalriBex.Logic
                 ;
             WebClient WebClient = new WebClient();
             WebClient.Encoding = System.Text.Encoding.UTF8;
-            WebClient.DownloadString(Url);
+            try
+            {
+                WebClient.DownloadString(Url);
+            }
+            catch (Exception)
+            {
+                ControlerMain.getInstance().getGui().setTryIcon(TrayIconState.Error);
+                return false;
+            }
             ControlerMain.getInstance().getGui().setTryIcon(TrayIconState.Idle);
+            return true;
         }
 
         /// <summary>
