@@ -227,7 +227,7 @@ namespace DalriBex.Logic
         /// </summary>
         public void syncFolder()
         {
-            String SyncUrl = cfg.CONSTANTS.DOMAIN_PROTOKOLL + cfg.CONSTANTS.DOMAIN_NAME + "/" +
+            String SyncUrl = cfg.CONSTANTS.DOMAIN_PROTOKOLL + cfg.CONSTANTS.DOMAIN_NAME + cfg.CONSTANTS.DOMAIN_PAGE +
                 "index.php?Section=GetFolderIndex&" +
                 "UserName=" + ControlerMain.getInstance().getConfig().UserName +
                 "&UserPass=" + ControlerMain.getInstance().getConfig().UserPass
@@ -258,7 +258,7 @@ namespace DalriBex.Logic
         public void syncFiles()
         {
             if (ControlerMain.getInstance().getConfig() == null) return;
-                String SyncUrl = cfg.CONSTANTS.DOMAIN_PROTOKOLL + cfg.CONSTANTS.DOMAIN_NAME + "/" +
+                String SyncUrl = cfg.CONSTANTS.DOMAIN_PROTOKOLL + cfg.CONSTANTS.DOMAIN_NAME + cfg.CONSTANTS.DOMAIN_PAGE +
                 "index.php?Section=GetFileIndex&" +
                 "UserName=" + ControlerMain.getInstance().getConfig().userName +
                 "&UserPass=" + ControlerMain.getInstance().getConfig().UserPass
@@ -281,7 +281,7 @@ namespace DalriBex.Logic
                 if (!isInsideFolder(cnf.folder, Path)) continue;
                 if (!File.Exists(cnf.folder + "/" + Path))
                 {
-                    String DownloadUrl = cfg.CONSTANTS.DOMAIN_PROTOKOLL + cfg.CONSTANTS.DOMAIN_NAME + "/" + "index.php?Section=Data&Action=GetFile&AD=" + Uri.EscapeDataString(Path) + "&UserName=" + cnf.UserName + "&UserPass=" + cnf.UserPass;
+                    String DownloadUrl = cfg.CONSTANTS.DOMAIN_PROTOKOLL + cfg.CONSTANTS.DOMAIN_NAME + cfg.CONSTANTS.DOMAIN_PAGE + "index.php?Section=Data&Action=GetFile&AD=" + Uri.EscapeDataString(Path) + "&UserName=" + cnf.UserName + "&UserPass=" + cnf.UserPass;
                     try
                     {
                         WebClient.DownloadFile(DownloadUrl, cnf.folder + "/" + Path);
@@ -296,7 +296,7 @@ namespace DalriBex.Logic
                     int.TryParse(Time, out webTime);
                     if (fileTime < webTime)
                     {
-                        String DownloadUrl = cfg.CONSTANTS.DOMAIN_PROTOKOLL + cfg.CONSTANTS.DOMAIN_NAME + "/" + "index.php?Section=Data&Action=GetFile&AD=" + Uri.EscapeDataString(Path) + "&UserName=" + cnf.UserName + "&UserPass=" + cnf.UserPass;
+                        String DownloadUrl = cfg.CONSTANTS.DOMAIN_PROTOKOLL + cfg.CONSTANTS.DOMAIN_NAME + cfg.CONSTANTS.DOMAIN_PAGE + "index.php?Section=Data&Action=GetFile&AD=" + Uri.EscapeDataString(Path) + "&UserName=" + cnf.UserName + "&UserPass=" + cnf.UserPass;
                         try
                         {
                             WebClient.DownloadFile(DownloadUrl, cnf.folder + "/" + Path);
@@ -378,7 +378,7 @@ namespace DalriBex.Logic
             ControlerMain.getInstance().getGui().setTryIcon(TrayIconState.Working);
             newDir = newDir.Replace("\\", "/");
             Config Config = ControlerMain.getInstance().getConfig();
-            String Url = cfg.CONSTANTS.DOMAIN_PROTOKOLL + cfg.CONSTANTS.DOMAIN_NAME + "/" +
+            String Url = cfg.CONSTANTS.DOMAIN_PROTOKOLL + cfg.CONSTANTS.DOMAIN_NAME + cfg.CONSTANTS.DOMAIN_PAGE +
                 "index.php?Section=Data&Action=AddFolder&" +
                 "AD=" + Uri.EscapeDataString(newDir) +
                 "&UserName=" + Config.UserName +
@@ -407,7 +407,7 @@ namespace DalriBex.Logic
             ControlerMain.getInstance().getGui().setTryIcon(TrayIconState.Working);
             Config Config = ControlerMain.getInstance().getConfig();
             oldDir = oldDir.Replace("\\", "/");
-            String Url = cfg.CONSTANTS.DOMAIN_PROTOKOLL + cfg.CONSTANTS.DOMAIN_NAME + "/" +
+            String Url = cfg.CONSTANTS.DOMAIN_PROTOKOLL + cfg.CONSTANTS.DOMAIN_NAME + cfg.CONSTANTS.DOMAIN_PAGE +
                 "index.php?Section=Data&Action=DeleteFolder&" +
                 "AD=" + Uri.EscapeDataString(oldDir) +
                 "&UserName=" + Config.UserName +
@@ -435,7 +435,7 @@ namespace DalriBex.Logic
         {
             ControlerMain.getInstance().getGui().setTryIcon(TrayIconState.Working);
             Config Config = ControlerMain.getInstance().getConfig();
-            String Url = cfg.CONSTANTS.DOMAIN_PROTOKOLL + cfg.CONSTANTS.DOMAIN_NAME + "/" +
+            String Url = cfg.CONSTANTS.DOMAIN_PROTOKOLL + cfg.CONSTANTS.DOMAIN_NAME + cfg.CONSTANTS.DOMAIN_PAGE +
                 "index.php?Section=Data&Action=DeleteFile&" +
                 "FilePath=" + Uri.EscapeDataString(FileName) +
                 "&AD=" + Uri.EscapeDataString(FileFolder) +
@@ -465,7 +465,7 @@ namespace DalriBex.Logic
             ControlerMain.getInstance().getGui().setTryIcon(TrayIconState.Working);
             Config Config = ControlerMain.getInstance().getConfig();
             FilePath = FilePath.Replace("\\", "/");
-            String Url = cfg.CONSTANTS.DOMAIN_PROTOKOLL + cfg.CONSTANTS.DOMAIN_NAME + "/" +
+            String Url = cfg.CONSTANTS.DOMAIN_PROTOKOLL + cfg.CONSTANTS.DOMAIN_NAME + cfg.CONSTANTS.DOMAIN_PAGE +
                 "index.php?Section=Data&Action=AddFile&" +
                 "AD=" + Uri.EscapeDataString(FilePath) +
                 "&UserName=" + Config.UserName +
@@ -489,7 +489,7 @@ namespace DalriBex.Logic
         // Validiert den User
         public bool checkUser(String Name, String Pass)
         {
-            String Check = cfg.CONSTANTS.DOMAIN_PROTOKOLL + cfg.CONSTANTS.DOMAIN_NAME + "/" + "index.php?Section=CheckUser&" + "UserName=" + Name + "&UserPass=" + Pass;
+            String Check = cfg.CONSTANTS.DOMAIN_PROTOKOLL + cfg.CONSTANTS.DOMAIN_NAME + cfg.CONSTANTS.DOMAIN_PAGE + "index.php?Section=CheckUser&" + "UserName=" + Name + "&UserPass=" + Pass;
             WebClient WebClient = new WebClient();
             String Result = WebClient.DownloadString(Check);
             if (Result == "false") return false;
