@@ -331,8 +331,7 @@ namespace DalriBex.Logic
         private int conv_Date2Timestam(DateTime Time)
         {
             DateTime unixStart = new DateTime(1970, 1, 1);
-            DateTime time = Time;
-            TimeSpan timeSpan = new TimeSpan(time.Ticks - unixStart.Ticks);
+            TimeSpan timeSpan = new TimeSpan(Time.Ticks - unixStart.Ticks);
             return Convert.ToInt32(timeSpan.TotalSeconds);
         }
 
@@ -474,8 +473,7 @@ namespace DalriBex.Logic
             WebClient WebClient = new WebClient();
             try
             {
-                byte[] responseArray = WebClient.UploadFile(Url, "POST", AbsolutePath);
-                String d = System.Text.Encoding.UTF8.GetString(responseArray, 0, responseArray.Length);
+                WebClient.UploadFile(Url, "POST", AbsolutePath);
             }
             catch (Exception)
             {
