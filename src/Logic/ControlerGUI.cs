@@ -24,23 +24,23 @@ namespace DalriBex.Logic {
             ContextMenu notiMenu = new ContextMenu();
             int counter = 0;
 
-            MenuItem menuItem3 = new MenuItem();
-            menuItem3.Index = counter++;
-            menuItem3.Text = "&Refresh";
-            menuItem3.Click += new EventHandler(Action2Click);
-            notiMenu.MenuItems.Add(menuItem3);
+            MenuItem refreshItem = new MenuItem();
+            refreshItem.Index = counter++;
+            refreshItem.Text = "&Refresh";
+            refreshItem.Click += new EventHandler(RefreshClick);
+            notiMenu.MenuItems.Add(refreshItem);
 
-            MenuItem menuItem2 = new MenuItem();
-            menuItem2.Index = counter++;
-            menuItem2.Text = "&Config";
-            menuItem2.Click += new EventHandler(Action1Click);
-            notiMenu.MenuItems.Add(menuItem2);
+            MenuItem configItem = new MenuItem();
+            configItem.Index = counter++;
+            configItem.Text = "&Config";
+            configItem.Click += new EventHandler(ConfigClick);
+            notiMenu.MenuItems.Add(configItem);
 
-            MenuItem menuItem = new MenuItem();
-            menuItem.Index = counter++;
-            menuItem.Text = "&Beenden";
-            menuItem.Click += new EventHandler(ExitClick);
-            notiMenu.MenuItems.Add(menuItem);
+            MenuItem exitItem = new MenuItem();
+            exitItem.Index = counter++;
+            exitItem.Text = "&Beenden";
+            exitItem.Click += new EventHandler(ExitClick);
+            notiMenu.MenuItems.Add(exitItem);
 
             notico = new NotifyIcon();
             notico.Icon = new Icon("dalribex.ico");
@@ -52,10 +52,10 @@ namespace DalriBex.Logic {
 
         public void showConfig() {
             frm_Config.Show();
-            Config szConfig = ControlerMain.getInstance().getConfig();
-            if (szConfig != null) {
-                frm_Config.tb_Folder.Text = szConfig.Folder;
-                frm_Config.tb_Name.Text = szConfig.UserName;
+            Config Config = ControlerMain.getInstance().getConfig();
+            if (Config != null) {
+                frm_Config.tb_Folder.Text = Config.Folder;
+                frm_Config.tb_Name.Text = Config.UserName;
                 
             }
             frm_Config.tb_Name.Focus();
@@ -111,20 +111,20 @@ namespace DalriBex.Logic {
                 return;
             }
 
-            bool szResult;
+            bool UserValid;
             try {
-                szResult = ControlerMain.getInstance().getControlerData().checkUser(szuserName,Crypt.GetMD5Hash(szPass));
+                UserValid = ControlerMain.getInstance().getControlerData().checkUser(szuserName,Crypt.GetMD5Hash(szPass));
             } catch (WebException) {
                 frm_Config.l_Error.Text = "Der Server ist nicht erreichbar.";
                 return;
             }
-            if (!szResult) {
+            if (!UserValid) {
                 frm_Config.l_Error.Text = "Die Account daten Stimmen nicht";
                 return;
             }
             
-            Config szConfig = new Config(szuserName,Crypt.GetMD5Hash(szPass), szPath);
-            if (!ControlerMain.getInstance().wirteConfig(szConfig)) {
+            Config Config = new Config(szuserName,Crypt.GetMD5Hash(szPass), szPath);
+            if (!ControlerMain.getInstance().wirteConfig(Config)) {
                 frm_Config.l_Error.Text = "Die Konfiguration konnte nicht gespeichert werden.";
                 return;
             }
@@ -140,7 +140,7 @@ namespace DalriBex.Logic {
             ControlerMain.getInstance().Stop();
         }
 
-        private static void Action2Click(Object sender, EventArgs e) {
+        private static void RefreshClick(Object sender, EventArgs e) {
             try {
                 ControlerMain.getInstance().getControlerData().syncFiles();
             } catch (WebException) {
@@ -148,7 +148,7 @@ namespace DalriBex.Logic {
             }
         }
 
-        private static void Action1Click(Object sender, EventArgs e) {
+        private static void ConfigClick(Object sender, EventArgs e) {
             ControlerMain.getInstance().getGui().showConfig();
         }
 
