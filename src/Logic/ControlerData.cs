@@ -10,7 +10,7 @@ using System.Threading;
 namespace DalriBex.Logic
 {
     /// <summary>
-    /// Die Kommunikation framework netinteractions
+    /// Die Kommunikation mit dem Server und der FileWatcher
     /// </summary>
     class ControlerData
     {
