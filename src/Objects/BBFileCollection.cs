@@ -38,9 +38,9 @@ namespace DalriBex.Objects
             for (int I = 0; I < this.Elements.Count; I++)
             {
                 // Kam eine Datei dazu oder fiel eine weg, stimmen die Indizes nicht mehr: verglichen wird ueber den Pfad
-                BBFile File = BBFileCollection.getElemets().Find(Old => Old.Path == this.Elements[I].Path);
                 BBFile localFile = this.Elements[I];
-                if (File != null && File.LastChange != localFile.LastChange && File.Path == localFile.Path)
+                BBFile File = BBFileCollection.getElemets().Find(Old => Old.Path == localFile.Path);
+                if (File != null && File.LastChange != localFile.LastChange)
                 {
                     acc.add(localFile);
                 }
